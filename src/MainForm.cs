@@ -145,7 +145,7 @@ namespace Dalvidor.Upgrade {
             }
 
             String path = "Software\\Dalvidor\\Upgrade";
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(path, true);
+            RegistryKey rk = Registry.CurrentUser.CreateSubKey(path);
             String key = "ComPort";
             String value = (String)ComboBoxPort.SelectedItem;
             // Saves the last selected port for the next run.
