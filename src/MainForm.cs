@@ -64,7 +64,7 @@ namespace Dalvidor.Upgrade {
 
                 // Showing the form first puts it on screen behind the warning before it closes.
                 Show();
-                String msg = "Non vi sono porte seriali disponibili sul PC per eseguire l'aggiornamento firmware.";
+                String msg = "Non vi sono porte seriali disponibili sul PC per eseguire l'aggiornamento firmware.\n";
                 msg += "Installare una porta seriale prima di eseguire il programma.\n";
                 msg += "Il programma verrà chiuso automaticamente.";
                 MessageBox.Show(msg, "Attenzione");
@@ -179,8 +179,10 @@ namespace Dalvidor.Upgrade {
             String path = "Software\\Dalvidor\\Upgrade";
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(path, true);
             String key = "ComPort";
-            if (rk != null)
+            if (rk != null) {
                 rk.SetValue(key, s);
+                rk.Close();
+            }
         }
 
 

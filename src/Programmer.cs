@@ -180,7 +180,16 @@ namespace Dalvidor.Upgrade
             Running = true;
             Interrupted = false;
             LoadHexProgram();
-            
+            // Con un file HEX non valido il dispositivo non viene toccato.
+            if (Buffer == null)
+            {
+                MainForm.Invoke(par_SetText, "File HEX non valido.");
+                if (OnProgramming != null)
+                    OnProgramming(this, new ProgEventArgs(TYPE_RESULT.Error, "File HEX non valido."));
+                Running = false;
+                return;
+            }
+
             if (!MainForm.SerialPort.IsOpen)
             {
                 try
@@ -1046,7 +1055,7 @@ namespace Dalvidor.Upgrade
                 {
                     chars_count = chars_count + this.Buffer[i];
                 }
-                chars_count = chars_count % 0xFFFF;
+                chars_count = chars_count & 0xFFFF;
                 string s = string.Format("{0:x4}", chars_count);
                 return s.ToUpper();
             }
@@ -1091,7 +1100,7 @@ namespace Dalvidor.Upgrade
             }
             catch(Exception )
             {
-                iStato = StatoConnessione.StandBy;
+                iStato = StatoConnessione.Error;
             }
             return null;
         }

@@ -146,7 +146,8 @@ namespace Dalvidor.Upgrade.Tests {
         }
 
         public void Dispose() {
-            PortLink.Run("kill", "-TERM " + process.Id);
+            if (!process.HasExited)
+                PortLink.Run("kill", "-TERM " + process.Id);
             process.WaitForExit();
             File.Delete(FlashOut);
             File.Delete(DataOut);

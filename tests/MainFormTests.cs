@@ -23,7 +23,7 @@ namespace Dalvidor.Upgrade.Tests {
                     Assert.Equal(ports.Last(), list.SelectedItem);
                     Assert.Equal(ports.Last(), f.SerialPort.PortName);
                     byte[] image = Ui.HexImage(Resources.Program);
-                    String checksum = String.Format("{0:X4}", image.Sum(b => b) % 0xFFFF);
+                    String checksum = String.Format("{0:X4}", image.Sum(b => b) & 0xFFFF);
                     Assert.Equal("Checksum: " + checksum, Ui.Get<ToolStripStatusLabel>(f, "StatusLabelChecksum").Text);
                 }
 

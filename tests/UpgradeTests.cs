@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Dalvidor.Upgrade.Properties;
 using Xunit;
@@ -55,13 +56,27 @@ namespace Dalvidor.Upgrade.Tests {
         [InlineData(null, "ERRORE PORTA SERIALE", "Errore apertura porta.")]
         [InlineData("--boot-code 1234", "ERRORE DI TIMEOUT", "errore di timeout!")]
         [InlineData("--device-id 0x99", "ERRORE", "non riconosciuto!")]
-        public void Aggiorna_ReportsEachError(String boardArgs, String caption, String statusEnd) {
+        [InlineData("", "ERRORE", "File HEX non valido.", ":020000041D00DD\n:0400000300000000F9\n:00000001FF")]
+        public void Aggiorna_ReportsEachError(String boardArgs, String caption, String statusEnd, String hex = null) {
             using (boardArgs == null ? (IDisposable)new PortLink(Board.Port, "/nonexistent") : new Board(boardArgs))
             using (MainForm f = Ui.Start()) {
-                DialogWatcher w = Upgrade(f, Board.Port);
+                DialogWatcher w = Upgrade(f, Board.Port, hex == null ? null : (Action<Programmer>)(p => p.BufferProgram = System.Text.Encoding.ASCII.GetBytes(hex)));
                 Assert.Equal(caption, w.Caption);
                 Assert.EndsWith(statusEnd, w.Status);
                 Assert.True(Ui.Get<Button>(f, "ButtonUpgrade").Enabled);
+            }
+        }
+
+        [Fact]
+        public void Aggiorna_WhenTheBoardIsLostDuringTheData_ReportsAnError() {
+            using (Board board = new Board())
+            using (MainForm f = Ui.Start()) {
+                // The board goes away once the port is open again at 115200 baud for the data.
+                new Thread(() => {
+                    if (SpinWait.SpinUntil(() => f.SerialPort.BaudRate == 115200 && f.SerialPort.IsOpen, 60000))
+                        board.Dispose();
+                }) { IsBackground = true }.Start();
+                Assert.Equal("ERRORE", Upgrade(f, Board.Port).Caption);
             }
         }
 
