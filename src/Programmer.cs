@@ -777,7 +777,7 @@ namespace Dalvidor.Upgrade
                                 case RecordTypes.RecordTypes_Data:
                                     if ((ExtAddress >= 0x1D00) && (ExtAddress <= 0x1D08))
                                     {
-                                        address = ((ExtAddress << 16) + ((Offset) & 0xFFFF));
+                                        address = (ExtAddress << 16) + (Offset & 0xFFFF);
                                         for (i = 0; i < bCount; i++)
                                             Buffer[address - 0x1D000000 + i] = byte.Parse(input.Substring(9 + (2 * i), 2), NumberStyles.HexNumber);
                                         address = address + bCount;
@@ -835,7 +835,7 @@ namespace Dalvidor.Upgrade
                     b4 = buffer[index + 5];
                     b5 = buffer[index + 4];
                     b6 = buffer[index + 3];
-                    blen = (int)(b4 * 0x10000) + (int)(b5 * 0x100) + (int)b6;
+                    blen = b4 * 0x10000 + b5 * 0x100 + b6;
                     count++;
                     index = index + blen + 6;
                 }
@@ -875,8 +875,8 @@ namespace Dalvidor.Upgrade
                 {
                     while (Index < Buffer.GetUpperBound(0))
                     {
-                        Address = (int)(Buffer[Index + 2] * 0x10000) + (int)(Buffer[Index + 1] * 0x100) + (int)Buffer[Index];
-                        blocchi = (int)(Buffer[Index + 5] * 0x10000) + Buffer[Index + 4] * 0x100 + Buffer[Index + 3];
+                        Address = Buffer[Index + 2] * 0x10000 + Buffer[Index + 1] * 0x100 + Buffer[Index];
+                        blocchi = Buffer[Index + 5] * 0x10000 + Buffer[Index + 4] * 0x100 + Buffer[Index + 3];
                         TotIndex++;
                         byte[] buffer = new byte[blocchi];
                         Array.Copy(Buffer, Index + 6, buffer, 0, buffer.Length);
@@ -886,7 +886,7 @@ namespace Dalvidor.Upgrade
                         int subIndex = 1;
                         int par_value = 0;
                         RealLen = 0;
-                        int max = ((int)(buffer.Length / MSSize) / 2) + 1;
+                        int max = (buffer.Length / MSSize / 2) + 1;
                         resto = buffer.Length % MSSize;
                         MainForm.Invoke(par_SetMaxValue, max);
                         MainForm.Invoke(par_SetValue, par_value);
@@ -905,7 +905,7 @@ namespace Dalvidor.Upgrade
                             temp[2] = (byte)(tmpaddress / 0x100);
                             temp[3] = (byte)(tmpaddress % 0x100);
                             temp[4] = 0x02;
-                            temp[temp.GetUpperBound(0)] = (byte)0x00;
+                            temp[temp.GetUpperBound(0)] = 0x00;
                             WriteComm(temp);
 
                             Timer.Change(3000, Timeout.Infinite);
@@ -914,8 +914,7 @@ namespace Dalvidor.Upgrade
                                 Thread.Sleep(1);
                                 if (MainForm.SerialPort.BytesToRead > 0)
                                 {
-                                    string s1 = MainForm.SerialPort.ReadExisting();
-                                    sbRisposta.Append(s1);
+                                    sbRisposta.Append(MainForm.SerialPort.ReadExisting());
                                     if (sbRisposta.ToString().IndexOf(".\r\n") == -1)
                                         Timer.Change(10000, Timeout.Infinite);
                                     else
@@ -927,7 +926,7 @@ namespace Dalvidor.Upgrade
 
                             if ((subIndex / 2) != par_value)
                             {
-                                par_value = (int)subIndex / 2;
+                                par_value = subIndex / 2;
                                 MainForm.Invoke(par_IncValue);
                             }
 
@@ -985,8 +984,7 @@ namespace Dalvidor.Upgrade
                     Thread.Sleep(1);
                     if (MainForm.SerialPort.BytesToRead > 0)
                     {
-                        string s1 = MainForm.SerialPort.ReadExisting();
-                        sbRisposta.Append(s1);
+                        sbRisposta.Append(MainForm.SerialPort.ReadExisting());
                         if (sbRisposta.ToString().IndexOf(".\r\n") == -1)
                             Timer.Change(10000, Timeout.Infinite);
                         else
@@ -1024,8 +1022,7 @@ namespace Dalvidor.Upgrade
                     Thread.Sleep(1);
                     if (MainForm.SerialPort.BytesToRead > 0)
                     {
-                        string s1 = MainForm.SerialPort.ReadExisting();
-                        sbRisposta.Append(s1);
+                        sbRisposta.Append(MainForm.SerialPort.ReadExisting());
                         if (sbRisposta.ToString().IndexOf(".\r\n") != -1)
                         {
                             MainForm.Invoke(par_AddText, " fatto!");
@@ -1092,8 +1089,7 @@ namespace Dalvidor.Upgrade
                 b[b.Length - 1] = (byte)(0x100 - sum);
                 for (int i = 0; i < b.Length; i++)
                 {
-                    string temp = string.Format("{0:x2}", b[i]);
-                    stb.Append(temp.ToUpper());
+                    stb.Append(string.Format("{0:x2}", b[i]).ToUpper());
                 }
                 MainForm.SerialPort.Write(stb.ToString());
                 return stb.ToString();
@@ -1186,12 +1182,12 @@ namespace Dalvidor.Upgrade
                         case ETX:
                         case DLE:
                         case STX:
-                            mbuffer[index] = (byte)DLE;
+                            mbuffer[index] = DLE;
                             index++;
                             break;
                     }
                     sum += buffer[x];
-                    mbuffer[index] = (byte)buffer[x];
+                    mbuffer[index] = buffer[x];
                     index++;
                 }
                 mbuffer[index] = (byte)((~sum + 1) & 0xFF);
@@ -1200,7 +1196,7 @@ namespace Dalvidor.Upgrade
                     case ETX:
                     case DLE:
                     case STX:
-                        mbuffer[index] = (byte)DLE;
+                        mbuffer[index] = DLE;
                         index++;
                         break;
                 }
@@ -1328,12 +1324,10 @@ namespace Dalvidor.Upgrade
         /// <returns>Intero a 32 bit</returns>
         private int BytesToInt(byte[] buffer)
         {
-            int val = (int)(
-                buffer[3] << 24) +
+            return (buffer[3] << 24) +
                 (buffer[2] << 16) +
                 (buffer[1] << 8) +
-                (buffer[0]);
-            return val;
+                buffer[0];
         }
 
         /// <summary>
