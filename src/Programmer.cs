@@ -945,7 +945,7 @@ namespace Dalvidor.Upgrade
                 {
                     iStato = StatoConnessione.Error;
                 }
-                Timer.Change(-1, 1000);
+                Timer.Change(Timeout.Infinite, 1000);
                 if (iStato == StatoConnessione.StandBy)
                 {
                     MainForm.Invoke(par_AddText, "fatto!");
@@ -994,7 +994,7 @@ namespace Dalvidor.Upgrade
                         }
                     }
                 }
-                Timer.Change(-1, 1000);
+                Timer.Change(Timeout.Infinite, 1000);
                 if (iStato == StatoConnessione.StandBy)
                 {
                     return true;
@@ -1030,7 +1030,7 @@ namespace Dalvidor.Upgrade
                         }
                     }
                 }
-                Timer.Change(-1, 1000);
+                Timer.Change(Timeout.Infinite, 1000);
                 if (iStato == StatoConnessione.StandBy)
                     return true;
             }
