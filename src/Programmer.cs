@@ -1047,13 +1047,13 @@ namespace Dalvidor.Upgrade
                 if (this.Buffer == null)
                     return "N/D";
                 int i;
-                int chars_count = 0;
+                int sum = 0;
                 for (i = 0; i < MaxByteCount; i++)
                 {
-                    chars_count = chars_count + this.Buffer[i];
+                    sum = sum + this.Buffer[i];
                 }
-                chars_count = chars_count & 0xFFFF;
-                string s = string.Format("{0:x4}", chars_count);
+                sum = sum & 0xFFFF;
+                string s = string.Format("{0:x4}", sum);
                 return s.ToUpper();
             }
         }
